@@ -1,0 +1,11 @@
+namespace DalveRia.Models
+{
+    public struct tingbog
+    {
+        public string uuid;
+    }
+    public struct tingbogResponse
+    {
+        public tingbog[] items;
+    }
+}
