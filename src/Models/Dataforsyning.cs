@@ -13,7 +13,7 @@ namespace DalveRia.Models
     public struct kotedata
     {
         public string geop;
-        public double kote;
+        public double? kote;
     }
     public struct dtm
     {

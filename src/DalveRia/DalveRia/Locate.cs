@@ -2,21 +2,12 @@ using DalveRia.ViewModels;
 using Bentley.DgnPlatformNET;
 using Bentley.DgnPlatformNET.DgnEC;
 using Bentley.MstnPlatformNET;
-using Bentley.MstnPlatformNET.MessageBox;
 using Bentley.MstnPlatformNET.WPF;
-using Bentley.UI.Controls;
 using Bentley.Windowing;
 using Bentley.UI.Mvvm;
 using System.Windows;
-using GeoJSON.Net.Geometry;
-using GeoJSON.Net.Feature;
-using GeoJSON.Net;
-using Bentley.DgnGeoCoord2;
 using Bentley.DgnPlatformNET.Elements;
 using Bentley.GeometryNET;
-using Bentley.GeoCoord;
-using Bentley.Windowing.Win32;
-using BaseGeoCoordinateSystem = Bentley.DgnGeoCoord2.BaseGeoCoordinateSystem;
 
 namespace DalveRia
 {

@@ -1,8 +1,6 @@
 using DalveRia.ViewModels;
 using Bentley.MstnPlatformNET;
-using Bentley.MstnPlatformNET.MessageBox;
 using Bentley.MstnPlatformNET.WPF;
-using Bentley.UI.Controls;
 using System.Windows.Controls;
 using Bentley.DgnPlatformNET;
 

@@ -15,7 +15,6 @@ using Bentley.DgnPlatformNET;
 using Bentley.DgnPlatformNET.Elements;
 using Bentley.GeometryNET;
 using Bentley.MstnPlatformNET.InteropServices;
-using Color = Bentley.MstnPlatformNET.Color;
 using Newtonsoft.Json;
 using addindk.License;
 using System.Runtime.InteropServices;

@@ -4,12 +4,10 @@ namespace DalveRia.ViewModels
     using Bentley.DgnPlatformNET.DgnEC;
     using Bentley.DgnPlatformNET.Elements;
     using Bentley.GeometryNET;
-    using Bentley.GeometryNET.Structs;
     using Bentley.GeoCoordinatesNET;
     using Bentley.MstnPlatformNET;
     using Bentley.MstnPlatformNET.WPF;
     using Bentley.UI.Mvvm;
-    using GeoJSON.Net.Geometry;
     using Microsoft.Office.Interop.Excel;
     using Models;
     using Newtonsoft.Json;
@@ -26,6 +24,8 @@ namespace DalveRia.ViewModels
     using System.Windows.Data;
     using System.Windows.Input;
     using System.Windows.Media;
+    using AddIn = DalveRia.AddIn;
+    using DgnEC = Bentley.DgnPlatformNET.DgnEC;
 
     public partial class UIViewModel : Bentley.UI.Mvvm.ViewModelBase
     {
