@@ -26,7 +26,7 @@ namespace DalveRia.Tests
             Host host = InHost.Start(out _);
             AddIn.LicenseIsValid = true;
             host.Typed("dalveria kote");
-            Assert.DoesNotContain("+ ", host.Typed("data 574000 6222000"));
+            Assert.Equal("", host.Typed("data 574000 6222000"));
 
             AddIn.LicenseIsValid = false;
             string printed = host.Typed("data 575125 6223220");

@@ -12,7 +12,7 @@ namespace Bentley.DgnPlatformNET
 {
     public enum StatusInt { Success = 0, Error = 32768 }
     public enum MSElementType { Line = 3, LineString = 4, Shape = 6, ComplexString = 12, ComplexShape = 14, Text = 17, SharedCell = 35, SharedCellDefinition = 68 }
-    public enum ElementSource { SelectionSet, Pick, Fence }
+    public enum ElementSource { Pick }
 
     public static class ConfigurationManager
     {
@@ -119,9 +119,8 @@ namespace Bentley.DgnPlatformNET
 
     public abstract class ElementGraphicsTool : DgnTool
     {
-        ElementSource source;
         protected ElementAgenda ElementAgenda { get; } = new ElementAgenda();
-        protected void SetElementSource(ElementSource source) { this.source = source; }
+        protected void SetElementSource(ElementSource source) { }
         protected virtual bool WantAccuSnap() => true;
         protected virtual bool WantDynamics() => false;
         protected virtual bool IsElementValidForOperation(Element element, HitPath path, out string cantAcceptReason) { cantAcceptReason = ""; return true; }
@@ -209,7 +208,7 @@ namespace Bentley.DgnPlatformNET
 
     public class CustomProperty
     {
-        public enum TypeKind { String, Integer, Double, Boolean, DateTime }
+        public enum TypeKind { String, Integer }
         internal readonly string Name;
         internal CustomProperty(string name) { Name = name; }
         public TypeKind Type { get; set; }

@@ -37,7 +37,7 @@ namespace Bentley.GeometryNET
     public struct DEllipse3d
     {
         public DPoint3d Center, Vector0, Vector90;
-        public Angle Start, Sweep;
+        public Angle Sweep;
         public bool IsFull() => Math.Abs(Sweep.Radians) >= 2 * Math.PI;
         public DPoint3d PointAtAngle(Angle angle)
         {
