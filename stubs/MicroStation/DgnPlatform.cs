@@ -63,7 +63,10 @@ namespace Bentley.DgnPlatformNET
         {
             lock (Elements)
             {
-                if (change == "+") Elements.Add(element); else if (change == "-") Elements.Remove(element);
+                // A shared cell definition is kept in the file, not drawn in the model.
+                if (change == "+" && element is SharedCellDefinitionElement definition) File.SharedCells.Add(definition);
+                else if (change == "+") Elements.Add(element);
+                else if (change == "-") Elements.Remove(element);
                 Console.WriteLine(change + " " + element);
             }
         }
@@ -371,13 +374,6 @@ namespace Bentley.DgnPlatformNET.Elements
         public bool IsAnnotation { get; set; }
         public void AddChildElement(Element child) { children.Add(child); }
         public void AddChildComplete() { Points = children.SelectMany(c => c.Points).ToArray(); }
-        // A definition is kept in the file, not drawn in the model.
-        public new StatusInt AddToModel()
-        {
-            Model.File.SharedCells.Add(this);
-            Console.WriteLine("+ " + this);
-            return StatusInt.Success;
-        }
     }
 
     public class SharedCellElement : Element
