@@ -1,8 +1,9 @@
 // Stand-in for MicroStation's host program: loads an add-in as MicroStation does (the class with
 // AddInAttribute, created through its IntPtr constructor, Run, the key-in table CommandTable.xml),
 // then takes typed lines: key-ins, "data X Y" (a data button at X, Y in master units), "reset" and
-// "exit" (unloads the add-in). Web replies reach the add-in on the host's thread, as on MicroStation's
-// UI thread: after each line the host runs them until no download is left.
+// "exit" (unloads the add-in); key-ins chained with ";" on one line run one after another. Web replies
+// reach the add-in on the host's thread, as on MicroStation's UI thread: after each line the host runs
+// them until no download is left.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -48,7 +49,9 @@ namespace MicroStation
         public override void OperationStarted() => Interlocked.Increment(ref downloads);
         public override void OperationCompleted() => Interlocked.Decrement(ref downloads);
 
-        public void Type(string line)
+        public void Type(string line) => Do(() => Array.ForEach(line.Split(';'), Key));
+
+        void Key(string line)
         {
             string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0) return;
@@ -58,13 +61,13 @@ namespace MicroStation
                 case "data":
                     double uor = Session.Instance.GetActiveDgnModel().GetModelInfo().UorPerMaster;
                     var point = new DPoint3d(double.Parse(words[1], CultureInfo.InvariantCulture) * uor, double.Parse(words[2], CultureInfo.InvariantCulture) * uor);
-                    Do(() => tool?.OnDataButton(new DgnButtonEvent(point)));
+                    Run(() => tool?.OnDataButton(new DgnButtonEvent(point)));
                     break;
                 case "reset":
-                    Do(() => tool?.OnResetButton(new DgnButtonEvent(new DPoint3d())));
+                    Run(() => tool?.OnResetButton(new DgnButtonEvent(new DPoint3d())));
                     break;
                 case "exit":
-                    Do(() => addIn.OnUnloaded(new AddIn.UnloadedEventArgs()));
+                    Run(() => addIn.OnUnloaded(new AddIn.UnloadedEventArgs()));
                     break;
                 default:
                     string text = string.Join(" ", words).ToUpperInvariant();
@@ -77,7 +80,7 @@ namespace MicroStation
                     string function = keyins[keyin];
                     MethodInfo method = assembly.GetType(function.Substring(0, function.LastIndexOf('.')))
                         .GetMethod(function.Substring(function.LastIndexOf('.') + 1), BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
-                    Do(() => method.Invoke(null, new object[] { string.Join(" ", words.Skip(keyin.Split(' ').Length)) }));
+                    Run(() => method.Invoke(null, new object[] { string.Join(" ", words.Skip(keyin.Split(' ').Length)) }));
                     break;
             }
         }
