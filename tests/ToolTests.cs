@@ -52,8 +52,10 @@ namespace DalveRia.Tests
         public void ToolsTellThatTheFileIsNotStamped(string keyin)
         {
             Host host = InHost.Start(out _, "");
+            AddIn.LicenseIsValid = true;
 
             Assert.Contains("Error: Filen er ikke stemplet med et koordinatsystem.", host.Typed(keyin));
+            Assert.Equal("", host.Typed("data 575125 6223220"));
         }
     }
 }

@@ -41,6 +41,10 @@ namespace DalveRia
         {
             toolSettings.Attach(AddIn.Instance);
         }
+        protected override bool OnInstall()
+        {
+            return ui.GCS != null;
+        }
         protected override bool OnDataButton(DgnButtonEvent ev)
         {
             if (AddIn.LicenseIsValid)

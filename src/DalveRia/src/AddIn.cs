@@ -521,6 +521,10 @@ namespace DalveRia
             base.OnPostInstall();
             NotificationManager.OutputPrompt("Klik i kortet hvor vejnavnet skal placeres");
         }
+        protected override bool OnInstall()
+        {
+            return GCS != null;
+        }
         protected override bool OnDataButton(DgnButtonEvent ev)
         {
 
@@ -620,6 +624,10 @@ namespace DalveRia
         {
             base.OnPostInstall();
             NotificationManager.OutputPrompt("Klik i kortet for sætte en kote");
+        }
+        protected override bool OnInstall()
+        {
+            return GCS != null;
         }
         protected override bool OnDataButton(DgnButtonEvent ev)
         {

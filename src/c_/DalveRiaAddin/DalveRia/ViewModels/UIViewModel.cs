@@ -396,6 +396,11 @@ namespace DalveRia.ViewModels
         {
             if (AddIn.LicenseIsValid)
             {
+                if (GCS == null)
+                {
+                    MessageCenter.Instance.ShowErrorMessage("Filen er ikke stemplet med et koordinatsystem. \nProgrammet kan kun bruges på filer som er stemplet med et koordinatsystem.", "", false);
+                    return;
+                }
                 switch (Properties.Settings.Default.SelectionMode)
                 {
                     case 0:
