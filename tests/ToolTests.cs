@@ -57,5 +57,20 @@ namespace DalveRia.Tests
             Assert.Contains("Error: Filen er ikke stemplet med et koordinatsystem.", host.Typed(keyin));
             Assert.Equal("", host.Typed("data 575125 6223220"));
         }
+
+        [Theory]
+        [InlineData("dalveria kote")]
+        [InlineData("dalveria vejnavn")]
+        public void ToolsAnswerASecondClickMadeBeforeTheFirstReply(string keyin)
+        {
+            Host host = InHost.Start(out _);
+            AddIn.LicenseIsValid = true;
+            host.Typed(keyin);
+
+            string printed = host.Typed("data 575050 6223110; data 575240 6223250");
+
+            Assert.Contains("\" at (575050, 6223110)", printed);
+            Assert.Contains("\" at (575240, 6223250)", printed);
+        }
     }
 }

@@ -546,6 +546,12 @@ namespace DalveRia
                 string y = etransform.Y.ToString(nfi);
 
                 string url = $"https://api.dataforsyningen.dk/vejstykker/reverse?x={x}&y={y}&format=geojson";
+                if (wc.IsBusy)
+                {
+                    wc = new System.Net.WebClient();
+                    wc.Encoding = System.Text.Encoding.UTF8;
+                    wc.DownloadStringCompleted += wc_DownloadStringCompleted;
+                }
                 wc.DownloadStringAsync(new Uri(url), ev.Point);
             }
             else
@@ -644,6 +650,12 @@ namespace DalveRia
                 string x = etransform.X.ToString(nfi);
                 string y = etransform.Y.ToString(nfi);
                 string url = $"https://services.datafordeler.dk/DHMTerraen/DHMKoter/1.0.0/GEOREST/HentKoter?username={AddIn.DFUsername}&password={AddIn.DFPassword}&geop=POINT({x} {y})";
+                if (wc.IsBusy)
+                {
+                    wc = new System.Net.WebClient();
+                    wc.Encoding = System.Text.Encoding.UTF8;
+                    wc.DownloadStringCompleted += wc_DownloadStringCompleted;
+                }
                 wc.DownloadStringAsync(new Uri(url), ev.Point);
             }
             else

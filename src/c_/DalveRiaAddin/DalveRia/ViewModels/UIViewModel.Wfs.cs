@@ -22,6 +22,10 @@ namespace DalveRia.ViewModels
         /// </summary>
         private void wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
+            if (e.Cancelled)
+            {
+                return;
+            }
             if (e.Error != null)
             {
                 MessageCenter.Instance.ShowErrorMessage(e.Error.Message, "", false);

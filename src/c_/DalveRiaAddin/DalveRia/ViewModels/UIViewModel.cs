@@ -256,6 +256,10 @@ namespace DalveRia.ViewModels
             try
             {
                 Jordstykke js = (Jordstykke)e.UserState;
+                if (!Jordstykker.Contains(js))
+                {
+                    return;
+                }
 
                 dynamic learn = JsonConvert.DeserializeObject(e.Result);
                 foreach (var result in learn.features)
@@ -681,6 +685,13 @@ namespace DalveRia.ViewModels
 
         public void Reset()
         {
+            if (wc.IsBusy)
+            {
+                wc.CancelAsync();
+                wc = new WebClient();
+                wc.Encoding = Encoding.UTF8;
+                wc.DownloadStringCompleted += wc_DownloadStringCompleted;
+            }
             if (!Keep)
             {
                 foreach (Jordstykke js in Jordstykker)
