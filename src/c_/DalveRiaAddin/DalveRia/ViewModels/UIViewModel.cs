@@ -219,6 +219,10 @@ namespace DalveRia.ViewModels
         private void SamletFastejendom_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
             Jordstykke js = (Jordstykke)e.UserState;
+            if (e.Error != null)
+            {
+                return;
+            }
 
             dynamic learn = JsonConvert.DeserializeObject(e.Result);
 
@@ -543,7 +547,7 @@ namespace DalveRia.ViewModels
 
         void OIS()
         {
-            Process.Start("https://webois.lifa.dk/OIS/default.aspx?LocalUID=" + AddIn.Username + "&UID=" + AddIn.Username + "&PWD=" + AddIn.Password + "&NextUrl=/ois/default.asp&Ejerlavkode=" + activeJordstykke.ejerlavkode + "&MatrNr=" + activeJordstykke.matrikelnr);
+            Process.Start("https://webois.lifa.dk/OIS/default.aspx?LocalUID=" + WebUtility.UrlEncode(AddIn.Username) + "&UID=" + WebUtility.UrlEncode(AddIn.Username) + "&PWD=" + WebUtility.UrlEncode(AddIn.Password) + "&NextUrl=/ois/default.asp&Ejerlavkode=" + activeJordstykke.ejerlavkode + "&MatrNr=" + activeJordstykke.matrikelnr);
         }
 
         public Jordstykke ActiveJordstykke
@@ -680,6 +684,10 @@ namespace DalveRia.ViewModels
 
         void MAO()
         {
+            if (selectedItem == null)
+            {
+                return;
+            }
             Process.Start("https://mao.gst.dk/register.aspx?ejerlavskode=" + selectedItem.Jordstykke.ejerlavkode + "&matrnr=" + selectedItem.Jordstykke.matrikelnr);
         }
 
