@@ -87,10 +87,10 @@ namespace DalveRia
                 {
                     MessageCenter.Instance.ShowErrorMessage("Token til kortforsyningen er ikke sat", "Definer KF_TOKEN variable", false);
                 }
-                string TLexplorer_30 = GetProgramFilesX86()+ @"\LIFA\TLexplorer\TLexplorer.exe";
-                if (System.IO.File.Exists(TLexplorer_30))
+                string tlexplorerPath = GetProgramFilesX86()+ @"\LIFA\TLexplorer\TLexplorer.exe";
+                if (System.IO.File.Exists(tlexplorerPath))
                 {
-                    TLexplorer = TLexplorer_30;
+                    TLexplorer = tlexplorerPath;
                 }
                 else
                 {
@@ -208,8 +208,8 @@ namespace DalveRia
         }
         public static void Locate(string unparsed)
         {
-            Locate ff = new Locate(0, 0);
-            ff.InstallTool();
+            Locate tool = new Locate(0, 0);
+            tool.InstallTool();
         }
 
         public static void Kote(string unparsed)
@@ -264,14 +264,14 @@ namespace DalveRia
         {
             Element ele = ElementAgenda.GetEntry(0);
 
-            CurveVector dg = CurvePathQuery.ElementToCurveVector(ele);
-            if (dg != null)
+            CurveVector curves = CurvePathQuery.ElementToCurveVector(ele);
+            if (curves != null)
             {
                 List<DPoint3d> points = new List<DPoint3d>();
                 // https://communities.bentley.com/platform_tech/standards/f/microstation-c-standards-community/25990/how-to-convert-polyline-to-dpoint3d-array/965378#965378
                 FacetOptions options = new FacetOptions();
-                dg = dg.Stroke(options);
-                foreach (CurvePrimitive cve in dg)
+                curves = curves.Stroke(options);
+                foreach (CurvePrimitive cve in curves)
                 {
                     CurvePrimitive.CurvePrimitiveType type = cve.GetCurvePrimitiveType();
                     if (type == CurvePrimitive.CurvePrimitiveType.Arc)
@@ -531,19 +531,17 @@ namespace DalveRia
             if (AddIn.LicenseIsValid)
             {
                 var activemodelinfo = Session.Instance.GetActiveDgnModel().GetModelInfo();
-                DPoint3d dtm = new DPoint3d(ev.Point.X / activemodelinfo.UorPerMeter, ev.Point.Y / activemodelinfo.UorPerMeter);
-                Bentley.GeometryNET.GeoPoint epsg25832;
-                Bentley.GeometryNET.GeoPoint WGS84;
-                epsg25832 = new Bentley.GeometryNET.GeoPoint();
-                WGS84 = new Bentley.GeometryNET.GeoPoint();
-                DPoint3d etransform = new DPoint3d();
-                GCS.LatLongFromCartesian(ref epsg25832, ref dtm);
+                DPoint3d point = new DPoint3d(ev.Point.X / activemodelinfo.UorPerMeter, ev.Point.Y / activemodelinfo.UorPerMeter);
+                Bentley.GeometryNET.GeoPoint latlong = new Bentley.GeometryNET.GeoPoint();
+                Bentley.GeometryNET.GeoPoint wgs84latlong = new Bentley.GeometryNET.GeoPoint();
+                DPoint3d wgs84point = new DPoint3d();
+                GCS.LatLongFromCartesian(ref latlong, ref point);
 
-                GCS.LatLongFromLatLong(ref WGS84, ref epsg25832, wgs84);
-                wgs84.CartesianFromLatLong(ref etransform, ref WGS84);
+                GCS.LatLongFromLatLong(ref wgs84latlong, ref latlong, wgs84);
+                wgs84.CartesianFromLatLong(ref wgs84point, ref wgs84latlong);
 
-                string x = etransform.X.ToString(nfi);
-                string y = etransform.Y.ToString(nfi);
+                string x = wgs84point.X.ToString(nfi);
+                string y = wgs84point.Y.ToString(nfi);
 
                 string url = $"https://api.dataforsyningen.dk/vejstykker/reverse?x={x}&y={y}&format=geojson";
                 if (wc.IsBusy)
@@ -641,14 +639,14 @@ namespace DalveRia
             if (AddIn.LicenseIsValid)
             {
                 var activemodelinfo = Session.Instance.GetActiveDgnModel().GetModelInfo();
-                Bentley.Interop.MicroStationDGN.Point2d dtm = app.Point2dFromXY(ev.Point.X / activemodelinfo.UorPerMeter, ev.Point.Y / activemodelinfo.UorPerMeter);
-                Bentley.Interop.MicroStationDGN.GeoPoint2D utm = GCS.LatLongFromCartesian2d(ref dtm);
+                Bentley.Interop.MicroStationDGN.Point2d point = app.Point2dFromXY(ev.Point.X / activemodelinfo.UorPerMeter, ev.Point.Y / activemodelinfo.UorPerMeter);
+                Bentley.Interop.MicroStationDGN.GeoPoint2D latlong = GCS.LatLongFromCartesian2d(ref point);
 
-                Bentley.Interop.MicroStationDGN.GeoPoint2D epsg25832 = GCS.LatLongFromLatLong2d(ref utm, utm32);
-                Bentley.Interop.MicroStationDGN.Point2d etransform = utm32.CartesianFromLatLong2d(ref epsg25832);
+                Bentley.Interop.MicroStationDGN.GeoPoint2D utmlatlong = GCS.LatLongFromLatLong2d(ref latlong, utm32);
+                Bentley.Interop.MicroStationDGN.Point2d utm = utm32.CartesianFromLatLong2d(ref utmlatlong);
 
-                string x = etransform.X.ToString(nfi);
-                string y = etransform.Y.ToString(nfi);
+                string x = utm.X.ToString(nfi);
+                string y = utm.Y.ToString(nfi);
                 string url = $"https://services.datafordeler.dk/DHMTerraen/DHMKoter/1.0.0/GEOREST/HentKoter?username={AddIn.DFUsername}&password={AddIn.DFPassword}&geop=POINT({x} {y})";
                 if (wc.IsBusy)
                 {

@@ -224,15 +224,15 @@ namespace DalveRia.ViewModels
                 return;
             }
 
-            dynamic learn = JsonConvert.DeserializeObject(e.Result);
+            dynamic response = JsonConvert.DeserializeObject(e.Result);
 
             WebClient client = new WebClient();
             client.Encoding = Encoding.UTF8;
             client.DownloadStringCompleted += Ejerskab_DownloadStringCompleted;
 
-            if (learn.features.Count > 0)
+            if (response.features.Count > 0)
             {
-                dynamic result = learn.features[0].properties;
+                dynamic result = response.features[0].properties;
 
                 js.bfenummer = result.BFEnummer;
                 string url = string.Format("https://journal-backend.example/ejerskab-med-stamoplysninger?bfenummer={0}", js.bfenummer);
@@ -265,8 +265,8 @@ namespace DalveRia.ViewModels
                     return;
                 }
 
-                dynamic learn = JsonConvert.DeserializeObject(e.Result);
-                foreach (var result in learn.features)
+                dynamic response = JsonConvert.DeserializeObject(e.Result);
+                foreach (var result in response.features)
                 {
                     if (result.properties.status == "gældende")
                     {
