@@ -43,26 +43,24 @@ namespace DalveRia.ViewModels
             if (properties.ejendeVirksomhed != null){
                 Navn = (string) properties.ejendeVirksomhed.attributes.navn;
                 dynamic adresse = properties.ejendeVirksomhed.attributes.beliggenhedsadresse;
-                EjerAdresse = (string)
-                      (adresse["CVRAdresse.vejnavn"] + " "
+                EjerAdresse = adresse["CVRAdresse.vejnavn"] + " "
                     + adresse["CVRAdresse.husnummerFra"] + ", "
                     + adresse["CVRAdresse.postnummer"] + " "
-                    + adresse["CVRAdresse.postdistrikt"]);
+                    + adresse["CVRAdresse.postdistrikt"];
             }
-            else if (((dynamic) properties).ejendePerson != null) {
+            else if (properties.ejendePerson != null) {
                 if (properties.ejendePerson.Person.Navn.adresseringsnavn != null) {
                     string[] s = properties.ejendePerson.Person.Navn.adresseringsnavn.ToString().Split(',');
                     Navn = s[1] + " " + s[0];
                 }
                 dynamic person = properties.ejendePerson.Person;
-                string Vej = person.Standardadresse + ", "
+                EjerAdresse = person.Standardadresse + ", "
                             + person.CprAdresse.postnummer + " "
                             + person.CprAdresse.postdistrikt;
-                EjerAdresse = Vej;
             } 
-            else if (((dynamic) properties).ejeroplysninger.features.Count > 0)
+            else if (properties.ejeroplysninger.features.Count > 0)
             {
-                foreach (var eje in ((dynamic) properties).ejeroplysninger.features)
+                foreach (var eje in properties.ejeroplysninger.features)
                 {
                     if (eje.properties.status.ToString() == "gældende")
                     {
@@ -73,13 +71,13 @@ namespace DalveRia.ViewModels
             if (EjerforholdK.ContainsKey(properties.ejerforholdskode.ToString()))
                 Ejerforhold = EjerforholdK[properties.ejerforholdskode.ToString()];
             
-            Ejerandel = (string) (properties.faktiskEjerandel_taeller + "/" + properties.faktiskEjerandel_naevner);
+            Ejerandel = properties.faktiskEjerandel_taeller + "/" + properties.faktiskEjerandel_naevner;
             
             // Download dynamisk addresse
             WebClient Ebr = new WebClient();
             Ebr.Encoding = Encoding.UTF8;
             Ebr.DownloadStringCompleted += new DownloadStringCompletedEventHandler(Ebr_DownloadStringCompleted);
-            string url = (string) string.Format("https://services.datafordeler.dk/EBR/Ejendomsbeliggenhed/1/REST/Ejendomsbeliggenhed?username={0}&password={1}&BFEnr={2}&format=JSON",DalveRia.AddIn.DFUsername,DalveRia.AddIn.DFPassword,properties.bestemtFastEjendomBFENr);
+            string url = string.Format("https://services.datafordeler.dk/EBR/Ejendomsbeliggenhed/1/REST/Ejendomsbeliggenhed?username={0}&password={1}&BFEnr={2}&format=JSON",DalveRia.AddIn.DFUsername,DalveRia.AddIn.DFPassword,properties.bestemtFastEjendomBFENr);
             Ebr.DownloadStringAsync(new Uri(url), jordstykke);
         }
         

@@ -101,8 +101,7 @@ namespace DalveRia.ViewModels
                     DalveRia.Models.adgangsadresse[] features = JsonConvert.DeserializeObject<DalveRia.Models.adgangsadresse[]>(e.Result);
                     foreach (var feature in features)
                     {
-                        Adresse o = new Adresse(feature);
-                        js.Adresser.Add(o);
+                        js.Adresser.Add(new Adresse(feature));
                     }
                 }
                 catch (Exception ex)
@@ -168,7 +167,7 @@ namespace DalveRia.ViewModels
             List<Color> colors = new List<Color>();
             for (var i = 0; i < nColors; i++)
             {
-                double h = ((double)i / (double)nColors) * 360;
+                double h = (double)i / nColors * 360;
                 double s = 0.9;
                 double l = 0.5;
                 colors.Add(HSLtoRGB(h, s, l));
@@ -191,8 +190,7 @@ namespace DalveRia.ViewModels
         public DPoint3d Forward(DPoint3d point)
         {
             GeoPoint latlong = new GeoPoint(), utmlatlong = new GeoPoint();
-            DPoint3d utm;
-            utm = new DPoint3d();
+            DPoint3d utm = new DPoint3d();
 
             GCS.LatLongFromCartesian(ref latlong, ref point);
 
@@ -206,8 +204,7 @@ namespace DalveRia.ViewModels
         public DPoint3d Reverse(DPoint3d point)
         {
             GeoPoint latlong = new GeoPoint(), utmlatlong = new GeoPoint();
-            DPoint3d utm;
-            utm = new DPoint3d();
+            DPoint3d utm = new DPoint3d();
 
             this.utm32.LatLongFromCartesian(ref latlong, ref point);
             this.utm32.LatLongFromLatLong(ref utmlatlong, ref latlong, this.GCS);
@@ -270,8 +267,7 @@ namespace DalveRia.ViewModels
                 {
                     if (result.properties.status == "gældende")
                     {
-                        Ejerskab o = new Ejerskab(result, js);
-                        SelectedItem = o;
+                        SelectedItem = new Ejerskab(result, js);
                         Ejere.Add(SelectedItem);
                     }
                 }
@@ -409,18 +405,18 @@ namespace DalveRia.ViewModels
                     MessageCenter.Instance.ShowErrorMessage("Filen er ikke stemplet med et koordinatsystem. \nProgrammet kan kun bruges på filer som er stemplet med et koordinatsystem.", "", false);
                     return;
                 }
-                switch (Properties.Settings.Default.SelectionMode)
+                switch (SelectionMode)
                 {
-                    case 0:
+                    case SelectMode.Point:
                         LocateByPoint.InstallNewInstance(this);
                         break;
-                    case 1:
+                    case SelectMode.Line:
                         LocateByLine.InstallNewInstance(this);
                         break;
-                    case 2:
+                    case SelectMode.Polygon:
                         LocateByPolygon.InstallNewInstance(this);
                         break;
-                    case 3:
+                    case SelectMode.Element:
                         LocateByElement.InstallNewInstance(this);
                         break;
                 }
