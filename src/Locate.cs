@@ -57,10 +57,11 @@ namespace DalveRia
             }
             return true;
         }
-        protected override void OnCleanup()       {
+        protected override void OnCleanup()
+        {
             ui.Reset();
             toolSettings.Detach();
-            toolSettings.Dispose();      
+            toolSettings.Dispose();
         }
         protected override bool OnResetButton(DgnButtonEvent ev)
         {
